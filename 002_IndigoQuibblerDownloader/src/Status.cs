@@ -1,0 +1,11 @@
+namespace Indigo.Quibbler.Downloader
+{
+    /// <summary>
+    /// State of a stored file as the Downloader records it.
+    /// </summary>
+    public enum Status
+    {
+        Completed,
+        Failed
+    }
+}
