@@ -297,7 +297,8 @@ namespace Indigo.Quibbler.VeltaVio
 
                         // Overall percent = items done in this category / category item count *
                         // share + share * category index; with 4 categories, item 5 of 10 in the
-                        // third gives 0.5*25 + 25*2 = 62.5, reported as 62.
+                        // third gives 0.5*25 + 25*2 = 62.5, reported as 62. It is rounded to six
+                        // places first, so that a last item's 99.99999999999999 is reported as 100.
                         Double currentPercentage = (((newsCount / itemsNodeList.Count) * percentPerCategory) + (percentPerCategory * curCatIndex));
 
                         // Progress is reported only when the value changes, which avoids repeated
@@ -305,7 +306,7 @@ namespace Indigo.Quibbler.VeltaVio
                         if (lastPercentage != currentPercentage)
                         {
                             lastPercentage = currentPercentage;
-                            bgWorker.ReportProgress((int)currentPercentage);
+                            bgWorker.ReportProgress((int)Math.Round(currentPercentage, 6));
                         }
                     }
 
