@@ -1,0 +1,8 @@
+namespace Indigo.Quibbler.Controls
+{
+    public enum ScrollDirection
+    {
+        Previous,
+        Next
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Indigo.Quibbler.ControlsExample
+{
+    public partial class App : Application
+    {
+    }
+}
