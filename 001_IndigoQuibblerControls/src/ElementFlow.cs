@@ -14,7 +14,8 @@ namespace Indigo.Quibbler.Controls
     /// The items host of ContentList's ListBox. Each child is painted on a plane of a Viewport3D,
     /// one item width across, and moved to the place CurrentView gives for its index whenever the
     /// selection, the items or the view change. The children themselves are laid out outside the
-    /// panel, where only their planes show them.
+    /// panel, where only their planes show them. ContentList gives it its settings when it loads,
+    /// before it has items.
     /// </summary>
     public class ElementFlow : Panel
     {
@@ -35,21 +36,6 @@ namespace Indigo.Quibbler.Controls
             AddVisualChild(_viewport);
             ClipToBounds = true;
             Focusable = true;
-
-            ElementFlowSettings settings = new ElementFlowSettings();
-            FrontItemGap = settings.FrontItemGap;
-            ItemGap = settings.ItemGap;
-            TiltAngle = settings.TiltAngle;
-            PopoutDistance = settings.PopoutDistance;
-            Camera = settings.Camera;
-            ElementWidth = settings.ElementWidth;
-            ElementHeight = settings.ElementHeight;
-            Rows = settings.Rows;
-            Columns = settings.Columns;
-            EntryPoint = settings.EntryPoint;
-            EntryAngleAxis = settings.EntryAngleAxis;
-            ExitPoint = settings.ExitPoint;
-            ExitAngleAxis = settings.ExitAngleAxis;
             CurrentView = new CoverFlow();
         }
 

@@ -36,13 +36,6 @@ static const char *map(const char *path, char *buf)
         REAL(name);                                           \
         return real(map(p, b), a);                            \
     }
-#define MAP2(ret, name)                                       \
-    ret name(const char *p, const char *q)                    \
-    {                                                         \
-        char b[PATH_MAX], c[PATH_MAX];                        \
-        REAL(name);                                           \
-        return real(map(p, b), map(q, c));                    \
-    }
 
 MAP1(int, access, int)
 MAP1(int, chmod, mode_t)
@@ -50,7 +43,13 @@ MAP1(int, stat, struct stat *)
 MAP1(int, lstat, struct stat *)
 MAP1(char *, realpath, char *)
 MAP1(FILE *, fopen, const char *)
-MAP2(int, rename)
+
+int rename(const char *p, const char *q)
+{
+    char b[PATH_MAX], c[PATH_MAX];
+    REAL(rename);
+    return real(map(p, b), map(q, c));
+}
 
 int chdir(const char *p) { char b[PATH_MAX]; REAL(chdir); return real(map(p, b)); }
 int rmdir(const char *p) { char b[PATH_MAX]; REAL(rmdir); return real(map(p, b)); }
