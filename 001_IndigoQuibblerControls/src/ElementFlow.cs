@@ -86,7 +86,7 @@ namespace Indigo.Quibbler.Controls
 
         /// <summary>
         /// Setting another index moves the items to their new places and raises
-        /// SelectedIndexChanged.
+        /// SelectedIndexChanged, then Scrolled, whatever made the move.
         /// </summary>
         public int SelectedIndex
         {
@@ -100,6 +100,8 @@ namespace Indigo.Quibbler.Controls
                 _LayoutItems();
                 if (SelectedIndexChanged != null)
                     SelectedIndexChanged(this, EventArgs.Empty);
+                if (Scrolled != null)
+                    Scrolled(this, EventArgs.Empty);
             }
         }
 
@@ -117,10 +119,7 @@ namespace Indigo.Quibbler.Controls
 
         public void Scroll(ScrollDirection direction)
         {
-            int oldIndex = SelectedIndex;
             CurrentView.Scroll(direction);
-            if (oldIndex != SelectedIndex && Scrolled != null)
-                Scrolled(this, EventArgs.Empty);
         }
 
         public bool CanScroll(ScrollDirection direction)

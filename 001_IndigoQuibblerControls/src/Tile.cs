@@ -41,7 +41,8 @@ namespace Indigo.Quibbler.Controls
 
 		/// <summary>
 		/// Items are 1 wide and 1 / AspectRatio high; columns are spaced as in Tile3D, rows by the
-		/// item height and an ItemGap.
+		/// item height and an ItemGap. The selected row sits at FrontItemGap, as in Tile3D, and
+		/// later rows below it.
 		/// </summary>
 		private Motion _GetGridMotion(int index, double popout)
 		{
@@ -50,7 +51,7 @@ namespace Indigo.Quibbler.Controls
 			return new Motion()
 			{
 				X = (column - HorizontalCenter) * (1 + Owner.ItemGap * AspectRatio),
-				Y = (VerticalCenter - row) * (1 / AspectRatio + Owner.ItemGap) + Owner.FrontItemGap,
+				Y = -row * (1 / AspectRatio + Owner.ItemGap) + Owner.FrontItemGap,
 				Z = popout
 			};
 		}

@@ -21,7 +21,8 @@ namespace Indigo.Quibbler.ControlsExample
         public MainWindow()
         {
             InitializeComponent();
-            accordion.MasterItemsSource = new object[] { "World", "Business", "Sports" };
+            // The Accordion sizes its items to its container, which has a width only once loaded.
+            accordion.Loaded += new RoutedEventHandler(accordion_Loaded);
             accordion.DetailsItemsRequired += new EventHandler<AccorionItemSelectedEventArgs>(accordion_DetailsItemsRequired);
             accordion.DetailsItemSelected += new EventHandler<AccorionItemSelectedEventArgs>(accordion_DetailsItemSelected);
 
@@ -29,6 +30,11 @@ namespace Indigo.Quibbler.ControlsExample
             contentList.Loaded += new RoutedEventHandler(contentList_Loaded);
             contentList.SelectionChanged += new EventHandler(contentList_SelectionChanged);
             contentList.SelectionClicked += new EventHandler(contentList_SelectionClicked);
+        }
+
+        private void accordion_Loaded(object sender, RoutedEventArgs e)
+        {
+            accordion.MasterItemsSource = new object[] { "World", "Business", "Sports" };
         }
 
         private void accordion_DetailsItemsRequired(object sender, AccorionItemSelectedEventArgs e)
