@@ -333,6 +333,8 @@ namespace Indigo.Quibbler.Controls
         {
             _currentMode = AccordionMode.DetailsMode;
             _selectedMasterItem = (sender as ContentControl).Content;
+            // The last item's details are dropped, so a resize before the new ones come shows none.
+            SetCurrentValue(DetailsItemsSourceProperty, null);
             _BeginRemoveItemWithAnimation();
         }
 
@@ -607,7 +609,9 @@ namespace Indigo.Quibbler.Controls
             System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames dbAni2 = sb.Children[1] as DoubleAnimationUsingKeyFrames;
             System.Windows.Media.Animation.Storyboard.SetTarget(dbAni1, item);
             System.Windows.Media.Animation.Storyboard.SetTarget(dbAni2, item);
-            dbAni1.KeyFrames[0].Value = (double)(index - 1) * MasterItemHeight + defaultTop;
+            // The leaving items are details in master mode and master items in details mode.
+            dbAni1.KeyFrames[0].Value = (double)(index - 1) * ((_currentMode == AccordionMode.MasterMode) ?
+                                                DetailsItemHeight : _GetOptimalHeight(MasterItemHeight, MasterItemsSource)) + defaultTop;
             dbAni1.KeyFrames[0].KeyTime = AnimationDuration;
             dbAni2.KeyFrames[0].KeyTime = AnimationDuration;
 

@@ -11,6 +11,7 @@ namespace Indigo.Quibbler.Controls
     {
         private ElementFlow _elementFlowInstance;
         private bool _supressSelectionChangedEvent;
+        private bool _handlersAttached;
         
         public ContentList()
         {
@@ -111,12 +112,15 @@ namespace Indigo.Quibbler.Controls
 
         private void OnItemsSourceChanged(DependencyPropertyChangedEventArgs e)
         {
-            // Items are only cleared once the control has visual content.
-            if (VisualChildrenCount > 0)
+            // Items are only cleared once the control has loaded and the ElementFlow is there.
+            if (this.IsLoaded)
             {
                 _ElementFlow.ClearItems();
             }
             this.listBox.ItemsSource = (System.Collections.IEnumerable)e.NewValue;
+            // Before loading, ContentList_Loaded resets the selection when it applies the settings.
+            if (!this.IsLoaded)
+                return;
             _ResetSelection();
             // With InitialSelection None, _ResetSelection sets nothing, so the rebind has to be
             // asked for here.
@@ -144,6 +148,10 @@ namespace Indigo.Quibbler.Controls
             if (this.Settings != null)
                 _SetElementFlowSettings(this.Settings);
 
+            // Loaded comes again after each unload; the handlers are attached on the first one only.
+            if (_handlersAttached)
+                return;
+            _handlersAttached = true;
             _ElementFlow.SelectedIndexChanged += new EventHandler(_ElementFlow_SelectedIndexChanged);
             _ElementFlow.ItemClicked += new EventHandler<ItemClickedEventArgs>(_ElementFlow_ItemClicked);
             _ElementFlow.Scrolled += new EventHandler(_ElementFlow_Scrolled);

@@ -572,12 +572,12 @@ namespace Indigo.Quibbler.Library
                     return result;
                 }
                 XmlNodeList nodeList = doc.SelectNodes("pub/channel");
-                foreach (XmlNode item in nodeList)
+                foreach (XmlNode item in nodeList.Cast<XmlNode>().ToList())
                 {
                     XmlNodeList nodeList1 = item.SelectNodes("item");
                     if (nodeList1 != null)
                     {
-                        foreach (XmlElement item1 in nodeList1)
+                        foreach (XmlElement item1 in nodeList1.Cast<XmlElement>().ToList())
                         {
                             // syncTime holds DateTime ticks; an item stamped 10 days ago with
                             // noOfDays 7 gives 10 > 7 and is removed, one at exactly 7 days is
@@ -613,8 +613,8 @@ namespace Indigo.Quibbler.Library
                                     {
                                     }
                                 }
-                                // Safe during the loop because SelectNodes returned a snapshot
-                                // list rather than a live child collection.
+                                // Safe during the loop because it walks a copy of the SelectNodes
+                                // list, which is read from the live tree as it goes.
                                 item.RemoveChild(item1);
                                 result = true;
                             }

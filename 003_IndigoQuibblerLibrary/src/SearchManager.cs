@@ -64,7 +64,7 @@ namespace Indigo.Quibbler.Library {
         public void BuildIndex() {
             // An empty backup index is created for both kinds so the per-file builds below can
             // open it without creating it. Any failure, including a missing Library folder, is
-            // swallowed and ends the loop early.
+            // logged and ends the loop early.
             try {                
                 _CreateIndex(_BackupNewsIndexStorePath);
                 _CreateIndex(_BackupPhotoIndexStorePath);
@@ -89,6 +89,7 @@ namespace Indigo.Quibbler.Library {
                     }
                 }
             } catch (Exception ex) {
+                Utilities.Log("Error in building search index", ex);
             }
         }
         /// <summary>
@@ -124,6 +125,7 @@ namespace Indigo.Quibbler.Library {
                     }
                 }
             } catch (Exception ex) {
+                Utilities.Log("Error in building search index", ex);
             }
         }
 
@@ -133,6 +135,7 @@ namespace Indigo.Quibbler.Library {
         /// <param name="feedFileName">Name of news feed or photo feed file name to be indexed</param>
         /// <param name="searchType">Type of search index required i.e news or PhotoGallery</param>
         public bool BuildIndex(string feedFileName, SearchIndexType searchType) {
+            IndexModifier ind = null;
             try {
                 // The live and backup paths are chosen by type. Any value other than News falls
                 // back to the photo paths.
@@ -151,9 +154,9 @@ namespace Indigo.Quibbler.Library {
 
                 //delete old backup index files
                 DirectoryInfo BackupFolder = new DirectoryInfo(BackupStorePath);
-                // The backup is deleted before each feed is written, so it only ever holds the
-                // current feed's items. The copy below overwrites same-named files in the live
-                // folder.
+                // The backup is deleted before each feed is written and then starts as a copy of
+                // the live index, so the other feeds' items stay. The copy below overwrites
+                // same-named files in the live folder.
                 try {
                     if (BackupFolder.Exists) {
                         BackupFolder.Delete(true);
@@ -164,17 +167,23 @@ namespace Indigo.Quibbler.Library {
                 } catch (Exception exx) {
                     Utilities.Log("Error in deleting backup search index", exx);
                 }
+                DirectoryInfo LiveFolder = new DirectoryInfo(StorePath);
+                if (LiveFolder.Exists) {
+                    _CopyAll(LiveFolder, BackupFolder);
+                    BackupFolder.Refresh();
+                }
 
                 //build new index
-                IndexModifier ind = null;
-                // If the delete worked, an empty index is created first, because IndexModifier is
-                // opened with create=false and would fail on a missing index.
+                // Without a live index to copy, an empty index is created first, because
+                // IndexModifier is opened with create=false and would fail on a missing index.
                 if (!BackupFolder.Exists) {
                     _CreateIndex(BackupStorePath);
                     ind = new IndexModifier(BackupStorePath, analyzer, false);
                 } else {
                     ind = new IndexModifier(BackupStorePath, analyzer, false);
                 }
+                // This feed's items from an earlier build are replaced by the ones added below.
+                ind.DeleteDocuments(new Term("feedFileName", feedFileName));
 
                 //create XML document
                 XmlDocument articleXML = new XmlDocument();                
@@ -187,6 +196,7 @@ namespace Indigo.Quibbler.Library {
                     articleXML.LoadXml(fileContent);
                 } catch {
                     Console.WriteLine("Error in Loading XML File ");
+                    ind.Close();
                     return false;
                 }
 
@@ -291,6 +301,10 @@ namespace Indigo.Quibbler.Library {
 
                 return true;
             } catch {
+                // The index is released, so that a later build can open it.
+                if (ind != null) {
+                    ind.Close();
+                }
                 return false;
             }
         }
@@ -323,6 +337,8 @@ namespace Indigo.Quibbler.Library {
             try {                
                 ind.DeleteDocuments(new Term("title", title));
             } catch {
+                ind.Close();
+                throw;
             }
 
             //flush the modified index and close the indexer
@@ -343,8 +359,8 @@ namespace Indigo.Quibbler.Library {
         /// <param name="stringToSearch">String to search for</param>
         /// <returns>Search results</returns>
         public string[] Search(string stringToSearch, string category, SearchType searchType, SearchIndexType searchIndexType) {
-            // stringToSearch uses Lucene query syntax. Input that fails to parse is retried in the
-            // keyword loop, but it throws from the full-text parse below.
+            // stringToSearch uses Lucene query syntax. Input that fails to parse throws before the
+            // index is opened.
             QueryParser qp = null;
             Query q = null;
             StandardAnalyzer analyzer = new StandardAnalyzer();
@@ -367,6 +383,10 @@ namespace Indigo.Quibbler.Library {
                 throw new OperationCanceledException("Search Index is in building progress");
             }
 
+            //search tags field i.e keywords
+            qp = new Lucene.Net.QueryParsers.QueryParser("tags", analyzer);
+            q = qp.Parse(stringToSearch);
+
             Hits hits = null;
             IndexSearcher s = new IndexSearcher(SearchPath);
             const int Attempt = 3;
@@ -374,9 +394,6 @@ namespace Indigo.Quibbler.Library {
             // hits stays null and _RemoveDuplicates throws.
             for (int i = 0; i <= Attempt; i++) {
                 try {
-                    //search tags field i.e keywords
-                    qp = new Lucene.Net.QueryParsers.QueryParser("tags", analyzer);
-                    q = qp.Parse(stringToSearch);
                     hits = s.Search(q);
                 } catch (Exception ex) {
                     try {
@@ -409,6 +426,7 @@ namespace Indigo.Quibbler.Library {
                 d = _RemoveDuplicates(d, category, hits);
             }
 
+            s.Close();
             return d.Values.ToArray();
         }
         #endregion

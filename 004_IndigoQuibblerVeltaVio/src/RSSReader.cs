@@ -245,8 +245,8 @@ namespace Indigo.Quibbler.VeltaVio
                     }
 
                     System.IO.Stream stream = new System.IO.StreamReader(documentDataStorePath, System.Text.Encoding.Unicode).BaseStream;
-                    // A response that is not valid XML is skipped; the stream is closed before
-                    // moving on.
+                    // A response that is not valid XML is skipped; the stream is closed once
+                    // it is read, either way.
                     try
                     {
                         resultDoc.Load(stream);
@@ -256,6 +256,7 @@ namespace Indigo.Quibbler.VeltaVio
                         stream.Close();
                         continue;
                     }
+                    stream.Close();
 
                     XmlNode categoryNode = resultDoc.SelectSingleNode("pub/channel");
                     RSSNews rssNews = new RSSNews();
@@ -320,7 +321,6 @@ namespace Indigo.Quibbler.VeltaVio
                         rssNewsList.Add(rssNews);
                         doneEvents.Categories.Add(rssNews.Category);
                     }
-                    stream.Close();
                     _downloader.DeleteFile(resultURL);
                 }
 
@@ -495,6 +495,10 @@ namespace Indigo.Quibbler.VeltaVio
         private List<string> _GetArticle(XmlElement descriptionNode)
         {
             List<string> article = new List<string>();
+            if (descriptionNode == null)
+            {
+                return article;
+            }
             XmlNodeList paragraphNodes = descriptionNode.SelectNodes("paragraph");
 
             foreach (XmlNode paragraphNode in paragraphNodes)
@@ -507,6 +511,10 @@ namespace Indigo.Quibbler.VeltaVio
         private List<NewsImage> _GetImages(XmlElement slideShowNode)
         {
             List<NewsImage> images = new List<NewsImage>();
+            if (slideShowNode == null)
+            {
+                return images;
+            }
             XmlNodeList imageNodes = slideShowNode.SelectNodes("image");
             foreach (XmlNode iamgeNode in imageNodes)
             {
@@ -684,8 +692,8 @@ namespace Indigo.Quibbler.VeltaVio
             Boolean isFirstTime = true;
 
             // Missing file: a file with only an empty "pub" root is created and loaded. Corrupt
-            // XML: the file is deleted and, the first time only, restored from the backup. Other
-            // errors: retried up to 10 times, 200 ms apart.
+            // XML: the file is deleted and, the first time only, restored from the backup; a
+            // failed delete counts as a retry. Other errors: retried up to 10 times, 200 ms apart.
             do
             {
                 try
@@ -723,6 +731,7 @@ namespace Indigo.Quibbler.VeltaVio
                     }
                     catch
                     {
+                        retryCount = retryCount + 1;
                     }
                     continue;
                 }

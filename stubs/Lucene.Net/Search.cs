@@ -31,6 +31,13 @@ namespace Lucene.Net.Search {
             int count = Math.Max(1, _searcher.IndexReader.MaxDoc);
             return new Hits(_searcher, _searcher.Search(query.Inner, count).ScoreDocs);
         }
+
+        /// <summary>
+        /// Releases the index files.
+        /// </summary>
+        public void Close() {
+            _searcher.IndexReader.Dispose();
+        }
     }
 
     public class Hits {

@@ -62,6 +62,11 @@ namespace Indigo.Quibbler.Tests
             Assert.Equal(new[] { "Cup final", "Summit ends" }, _Titles("capital", " ", SearchManager.SearchType.FullText, SearchManager.SearchIndexType.News));
             Assert.Equal(new[] { "Cup final" }, _Titles("capital", "Sports", SearchManager.SearchType.FullText, SearchManager.SearchIndexType.News));
             Assert.Equal("World", (string)XElement.Parse(_searchManager.Search("weather", "World", SearchManager.SearchType.Keyword, SearchManager.SearchIndexType.News)[0]).Element("category"));
+
+            // A second folder's feed is indexed beside the first one.
+            _WriteFeed("Other", "feed.xml", _Channel("Business", _Item("Markets rally", "markets", "", "")));
+            _searchManager.BuildIndex();
+            Assert.Equal(new[] { "Cup final", "Markets rally" }, _Titles("football markets", null, SearchManager.SearchType.Keyword, SearchManager.SearchIndexType.News));
         }
 
         [Fact]
@@ -87,7 +92,11 @@ namespace Indigo.Quibbler.Tests
         [Fact]
         public void ItemsAndIndexesAreRemoved()
         {
-            string feed = _WriteFeed("Pub", "feed.xml", _Channel("World", _Item("Summit ends", "climate", "", ""), _Item("Floods rise", "climate", "", "")));
+            // A malformed feed fails its build and leaves the index free for the next one.
+            string feed = _WriteFeed("Pub", "feed.xml");
+            File.WriteAllText(feed, "<pub>");
+            Assert.False(_searchManager.BuildIndex(feed, SearchManager.SearchIndexType.News));
+            _WriteFeed("Pub", "feed.xml", _Channel("World", _Item("Summit ends", "climate", "", ""), _Item("Floods rise", "climate", "", "")));
             Assert.True(_searchManager.BuildIndex(feed, SearchManager.SearchIndexType.News));
 
             _searchManager.RemoveIndexItem("Floods rise", SearchManager.SearchIndexType.News);
