@@ -128,7 +128,7 @@ namespace Indigo.Quibbler.Library
             }
             catch
             { }
-            return true; ;
+            return true;
         }
 
         /// <summary>
@@ -167,19 +167,19 @@ namespace Indigo.Quibbler.Library
 
         private static void _WriteToFileLog(string message, MessageType messageType)
         {
-            string logFullPath = Utilities.LogsDirPath;
-            if (!Directory.Exists(logFullPath))
+            string logsDirPath = Utilities.LogsDirPath;
+            if (!Directory.Exists(logsDirPath))
             {
-                Directory.CreateDirectory(logFullPath);
+                Directory.CreateDirectory(logsDirPath);
             }
             // LogsDirPath ends in a backslash, so GetDirectoryName returns the Logs folder itself
             // and the file is named after the assembly, e.g. "Library.log".
-            string logDirPath = Path.GetDirectoryName(logFullPath);
-            logDirPath = Path.Combine(logDirPath, Assembly.GetExecutingAssembly().GetName().Name + ".log");
+            string logFilePath = Path.GetDirectoryName(logsDirPath);
+            logFilePath = Path.Combine(logFilePath, Assembly.GetExecutingAssembly().GetName().Name + ".log");
             // Each entry starts with a line break, so the file opens with a blank line and entries
             // never run together.
             message = String.Format("\r\n {0}: {1}: {2}", DateTime.Now, messageType, message);
-            File.AppendAllText(logDirPath, message);
+            File.AppendAllText(logFilePath, message);
         }
     }
 }

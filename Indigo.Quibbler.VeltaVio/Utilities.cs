@@ -36,8 +36,7 @@ namespace Indigo.Quibbler.VeltaVio
         {
             get
             {
-                string dirPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), @"Universal News Reader\Logs\");
-                return dirPath;
+                return System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), @"Universal News Reader\Logs\");
             }
         }
 
@@ -45,8 +44,7 @@ namespace Indigo.Quibbler.VeltaVio
         {
             get
             {
-                string dirPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), @"Universal News Reader\DataStore\");
-                return dirPath;
+                return System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), @"Universal News Reader\DataStore\");
             }
         }
 
@@ -131,7 +129,7 @@ namespace Indigo.Quibbler.VeltaVio
         {
             try
             {
-                return (LogTargetType)LogTargetType.Parse(typeof(LogTargetType), ConfigurationSettings.AppSettings["Log.Target"]);
+                return (LogTargetType)System.Enum.Parse(typeof(LogTargetType), ConfigurationSettings.AppSettings["Log.Target"]);
             }
             catch
             {
@@ -168,22 +166,22 @@ namespace Indigo.Quibbler.VeltaVio
 
         private static void _WriteToFileLog(string message, MessageType messageType)
         {
-            string logsFilePath = LogsDirPath;
+            string logsDirPath = LogsDirPath;
 
-            if (!Directory.Exists(logsFilePath))
+            if (!Directory.Exists(logsDirPath))
             {
-                Directory.CreateDirectory(logsFilePath);
+                Directory.CreateDirectory(logsDirPath);
             }
 
             // LogsDirPath ends with a separator, so GetDirectoryName returns the Logs folder
             // itself; the log file is named after the assembly.
-            string dirPath = Path.GetDirectoryName(logsFilePath);
+            string logFilePath = Path.GetDirectoryName(logsDirPath);
 
-            dirPath = Path.Combine(dirPath, System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".log");
+            logFilePath = Path.Combine(logFilePath, System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".log");
 
             message = string.Format("\r\n {0}: {1}: {2}",System.DateTime.Now,messageType,message);
 
-            File.AppendAllText(dirPath, message);
+            File.AppendAllText(logFilePath, message);
         }
 
 
