@@ -516,11 +516,11 @@ namespace Indigo.Quibbler.VeltaVio
                 return images;
             }
             XmlNodeList imageNodes = slideShowNode.SelectNodes("image");
-            foreach (XmlNode iamgeNode in imageNodes)
+            foreach (XmlNode imageNode in imageNodes)
             {
                 NewsImage image = new NewsImage();
-                image.Url = iamgeNode["url"].InnerText;
-                image.Title = iamgeNode["caption"].InnerText;
+                image.Url = imageNode["url"].InnerText;
+                image.Title = imageNode["caption"].InnerText;
                 images.Add(image);
             }
             return images;
@@ -662,14 +662,14 @@ namespace Indigo.Quibbler.VeltaVio
 
         private XmlElement _CreateImageNode(XmlDocument xmlDoc, NewsImage image)
         {
-            XmlElement iamgeNode = _CreateNewNode(xmlDoc, "image", null);
+            XmlElement imageNode = _CreateNewNode(xmlDoc, "image", null);
             if (image != null)
             {
-                iamgeNode.AppendChild(_CreateNewNode(xmlDoc, "url", image.Url));
-                iamgeNode.AppendChild(_CreateNewNode(xmlDoc, "caption", image.Title));
-                iamgeNode.AppendChild(_CreateNewNode(xmlDoc, "isDownloaded", image.IsDownloaded.ToString()));
+                imageNode.AppendChild(_CreateNewNode(xmlDoc, "url", image.Url));
+                imageNode.AppendChild(_CreateNewNode(xmlDoc, "caption", image.Title));
+                imageNode.AppendChild(_CreateNewNode(xmlDoc, "isDownloaded", image.IsDownloaded.ToString()));
             }
-            return iamgeNode;
+            return imageNode;
         }
 
         /// <summary>
