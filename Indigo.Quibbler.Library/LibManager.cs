@@ -189,14 +189,14 @@ namespace Indigo.Quibbler.Library
                         categoryFeed.XmlResolver = null;
                         categoryFeed.Load(localPath);
                         XmlNodeList categoryNodes = categoryFeed.SelectNodes("publication/category");
-                        foreach (XmlNode categoryNodes_item in categoryNodes)
+                        foreach (XmlNode categoryNode in categoryNodes)
                         {
                             // A category node without both attributes throws, and the outer catch
                             // then drops all categories gathered so far.
                             _Categories.Add(new Category()
                             {
-                                CallbackName = categoryNodes_item.Attributes["callBackName"].Value,
-                                Name = categoryNodes_item.Attributes["categoryName"].Value
+                                CallbackName = categoryNode.Attributes["callBackName"].Value,
+                                Name = categoryNode.Attributes["categoryName"].Value
                             });
                         }
                         // Removes the local copy again so the next call repeats the download.
@@ -571,18 +571,18 @@ namespace Indigo.Quibbler.Library
                 {
                     return result;
                 }
-                XmlNodeList nodeList = doc.SelectNodes("pub/channel");
-                foreach (XmlNode item in nodeList.Cast<XmlNode>().ToList())
+                XmlNodeList channelList = doc.SelectNodes("pub/channel");
+                foreach (XmlNode channel in channelList.Cast<XmlNode>().ToList())
                 {
-                    XmlNodeList nodeList1 = item.SelectNodes("item");
-                    if (nodeList1 != null)
+                    XmlNodeList itemList = channel.SelectNodes("item");
+                    if (itemList != null)
                     {
-                        foreach (XmlElement item1 in nodeList1.Cast<XmlElement>().ToList())
+                        foreach (XmlElement itemNode in itemList.Cast<XmlElement>().ToList())
                         {
                             // syncTime holds DateTime ticks; an item stamped 10 days ago with
                             // noOfDays 7 gives 10 > 7 and is removed, one at exactly 7 days is
                             // kept.
-                            if ((DateTime.Now - new DateTime(long.Parse(item1["syncTime"].InnerText))).TotalDays > noOfDays)
+                            if ((DateTime.Now - new DateTime(long.Parse(itemNode["syncTime"].InnerText))).TotalDays > noOfDays)
                             {
                                 // Index removal failures are ignored so the item and its images
                                 // are still purged; video items have no index entry.
@@ -590,11 +590,11 @@ namespace Indigo.Quibbler.Library
                                 {
                                     if (rssType == RSSType.News)
                                     {
-                                        _SearchManager.RemoveIndexItem(item1["title"].InnerText, SearchManager.SearchIndexType.News);
+                                        _SearchManager.RemoveIndexItem(itemNode["title"].InnerText, SearchManager.SearchIndexType.News);
                                     }
                                     else if (rssType == RSSType.PhotoGallery)
                                     {
-                                        _SearchManager.RemoveIndexItem(item1["title"].InnerText, SearchManager.SearchIndexType.PhotoGallery);
+                                        _SearchManager.RemoveIndexItem(itemNode["title"].InnerText, SearchManager.SearchIndexType.PhotoGallery);
                                     }
                                 }
                                 catch
@@ -603,7 +603,7 @@ namespace Indigo.Quibbler.Library
                                 }
                                 // Cached slide-show images are deleted with the item so they do
                                 // not linger on disk.
-                                foreach (XmlNode node in item1.SelectNodes("slideShow/image"))
+                                foreach (XmlNode node in itemNode.SelectNodes("slideShow/image"))
                                 {
                                     try
                                     {
@@ -615,20 +615,20 @@ namespace Indigo.Quibbler.Library
                                 }
                                 // Safe during the loop because it walks a copy of the SelectNodes
                                 // list, which is read from the live tree as it goes.
-                                item.RemoveChild(item1);
+                                channel.RemoveChild(itemNode);
                                 result = true;
                             }
                         }
                     }
                     // Re-queried after removals to see whether the channel is now empty.
-                    nodeList1 = item.SelectNodes("item");
-                    if (nodeList1 == null || nodeList1.Count == 0)
+                    itemList = channel.SelectNodes("item");
+                    if (itemList == null || itemList.Count == 0)
                     {
                         // An emptied channel gets lastSyncTime set to the text "null"; a channel
                         // without that element makes this throw.
-                        XmlNode node = item.CloneNode(true);
+                        XmlNode node = channel.CloneNode(true);
                         node["lastSyncTime"].InnerText = "null";
-                        doc.DocumentElement.ReplaceChild(node, item);
+                        doc.DocumentElement.ReplaceChild(node, channel);
                     }
                 }
                 // Saved even when nothing was removed.
