@@ -217,33 +217,33 @@ namespace Indigo.Quibbler.Library {
                     }
 
                     //get list of item elements (one item = one story)
-                    XmlNodeList strStoryList = channel.GetElementsByTagName("item");
+                    XmlNodeList storyList = channel.GetElementsByTagName("item");
 
                     //iterate the list
-                    foreach (XmlElement strStory in strStoryList) {
+                    foreach (XmlElement story in storyList) {
                         //initialize text of all other elements in the story
                         StringBuilder sbBodyText = new StringBuilder();
 
                         //append story title
-                        if (!string.IsNullOrEmpty(strStory["title"].InnerText)) {
-                            sbBodyText.Append(strStory["title"].InnerText);
+                        if (!string.IsNullOrEmpty(story["title"].InnerText)) {
+                            sbBodyText.Append(story["title"].InnerText);
                             sbBodyText.Append(" "); //separator
                         }
                         //append story synopsis
-                        if (!string.IsNullOrEmpty(strStory["caption"].InnerText)) {
-                            sbBodyText.Append(strStory["caption"].InnerText);
+                        if (!string.IsNullOrEmpty(story["caption"].InnerText)) {
+                            sbBodyText.Append(story["caption"].InnerText);
                             sbBodyText.Append(" "); //separator
                         }
                         //append full text of story
-                        if (!string.IsNullOrEmpty(strStory["article"].InnerText)) {
-                            sbBodyText.Append(strStory["article"].InnerText);
+                        if (!string.IsNullOrEmpty(story["article"].InnerText)) {
+                            sbBodyText.Append(story["article"].InnerText);
                             sbBodyText.Append(" "); //separator
                         }
                         //append the text of all children elements from <slideShow> (valid for photofeed)
                         if (channel["category"].InnerText.StartsWith("PhotoGallery")) {
                             // Photo items must have a slideShow element, and every image in it
                             // must have a caption element.
-                            XmlNodeList list = strStory["slideShow"].SelectNodes("image");
+                            XmlNodeList list = story["slideShow"].SelectNodes("image");
                             foreach (XmlElement elem in list) {
                                 if (!string.IsNullOrEmpty(elem["caption"].InnerText)) {
                                     sbBodyText.Append(elem["caption"].InnerText);
@@ -256,8 +256,8 @@ namespace Indigo.Quibbler.Library {
                         StringBuilder sbKeywordText = new StringBuilder();
                         // keywords is optional. When it is present, each keyword becomes
                         // comma-separated text in the "tags" field, which keyword search reads.
-                        if (strStory["keywords"] != null && strStory["keywords"].SelectNodes("keyword") != null) {
-                            XmlNodeList list = strStory["keywords"].SelectNodes("keyword");
+                        if (story["keywords"] != null && story["keywords"].SelectNodes("keyword") != null) {
+                            XmlNodeList list = story["keywords"].SelectNodes("keyword");
                             foreach (XmlElement elem in list) {
                                 sbKeywordText.Append(elem.InnerText);
                                 sbKeywordText.Append(", "); //separator
@@ -265,10 +265,10 @@ namespace Indigo.Quibbler.Library {
                         }
 
                         //raw_text contains raw xml attributes (used for full text search)                        
-                        string raw_text = string.Format("<item><category>{0}</category>{1}</item>", channel["category"].InnerText, strStory.InnerXml);
+                        string raw_text = string.Format("<item><category>{0}</category>{1}</item>", channel["category"].InnerText, story.InnerXml);
                         
                         //add the document to index
-                        ind.AddDocument(_CreateDoc(strStory["title"].InnerText, category, sbBodyText.ToString(), sbKeywordText.ToString(), raw_text, feedFileName));
+                        ind.AddDocument(_CreateDoc(story["title"].InnerText, category, sbBodyText.ToString(), sbKeywordText.ToString(), raw_text, feedFileName));
                     }
                 }
 
@@ -524,11 +524,11 @@ namespace Indigo.Quibbler.Library {
             //initialize the analyzer
             Lucene.Net.Analysis.Standard.StandardAnalyzer analyzer = new Lucene.Net.Analysis.Standard.StandardAnalyzer();
 
-            DirectoryInfo ToBeCopied = new DirectoryInfo(path);
+            DirectoryInfo IndexFolder = new DirectoryInfo(path);
             IndexModifier ind = null;
             // A new empty index is written only where none exists. A folder that already holds
             // files is left as it is, even if those files are not a valid index.
-            if (!ToBeCopied.Exists || ToBeCopied.GetFiles().Count() == 0) {
+            if (!IndexFolder.Exists || IndexFolder.GetFiles().Count() == 0) {
                 ind = new IndexModifier(path, analyzer, true);
                 ind.Optimize();
                 ind.Close();
