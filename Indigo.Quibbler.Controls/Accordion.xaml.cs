@@ -554,28 +554,28 @@ namespace Indigo.Quibbler.Controls
 
             // creating animation and target it to the item
             Storyboard sb = FindResource("sbItemEntry") as Storyboard;
-            System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames dbAni1 = sb.Children[0] as DoubleAnimationUsingKeyFrames;
-            System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames dbAni2 = sb.Children[1] as DoubleAnimationUsingKeyFrames;
-            System.Windows.Media.Animation.Storyboard.SetTarget(dbAni1, item);
-            System.Windows.Media.Animation.Storyboard.SetTarget(dbAni2, item);
-            dbAni1.KeyFrames[0].KeyTime = AnimationDuration;
-            dbAni2.KeyFrames[1].KeyTime = AnimationDuration;
+            System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames topAnimation = sb.Children[0] as DoubleAnimationUsingKeyFrames;
+            System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames opacityAnimation = sb.Children[1] as DoubleAnimationUsingKeyFrames;
+            System.Windows.Media.Animation.Storyboard.SetTarget(topAnimation, item);
+            System.Windows.Media.Animation.Storyboard.SetTarget(opacityAnimation, item);
+            topAnimation.KeyFrames[0].KeyTime = AnimationDuration;
+            opacityAnimation.KeyFrames[1].KeyTime = AnimationDuration;
 
             // this Accordion control have two row levels: master mode and details mode
             if (_currentMode == AccordionMode.MasterMode) //master item position
             {
                 double itemHeight = _GetOptimalHeight(MasterItemHeight, MasterItemsSource);
                 item.ContentTemplate = MasterItemTemplate;
-                item.SetValue(System.Windows.Controls.Canvas.TopProperty, (double)(index - 1) * itemHeight);
-                dbAni1.KeyFrames[0].Value = (double)index * itemHeight + defaultLeft;
-                container.Height = (double)(index + 1) * itemHeight;
+                item.SetValue(System.Windows.Controls.Canvas.TopProperty, (index - 1) * itemHeight);
+                topAnimation.KeyFrames[0].Value = index * itemHeight + defaultLeft;
+                container.Height = (index + 1) * itemHeight;
             }
             else //details item position
             {
                 item.ContentTemplate = DetailsItemTemplate;
-                item.SetValue(System.Windows.Controls.Canvas.TopProperty, (double)(index - 1) * DetailsItemHeight);
-                dbAni1.KeyFrames[0].Value = (double)(index) * DetailsItemHeight + defaultLeft;
-                container.Height = (double)(index + 1) * DetailsItemHeight;
+                item.SetValue(System.Windows.Controls.Canvas.TopProperty, (index - 1) * DetailsItemHeight);
+                topAnimation.KeyFrames[0].Value = index * DetailsItemHeight + defaultLeft;
+                container.Height = (index + 1) * DetailsItemHeight;
 
             }
 
@@ -605,25 +605,25 @@ namespace Indigo.Quibbler.Controls
 
             // creating animation and target it to the item
             Storyboard sb = FindResource("sbItemExit") as Storyboard;
-            System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames dbAni1 = sb.Children[0] as DoubleAnimationUsingKeyFrames;
-            System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames dbAni2 = sb.Children[1] as DoubleAnimationUsingKeyFrames;
-            System.Windows.Media.Animation.Storyboard.SetTarget(dbAni1, item);
-            System.Windows.Media.Animation.Storyboard.SetTarget(dbAni2, item);
+            System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames topAnimation = sb.Children[0] as DoubleAnimationUsingKeyFrames;
+            System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames opacityAnimation = sb.Children[1] as DoubleAnimationUsingKeyFrames;
+            System.Windows.Media.Animation.Storyboard.SetTarget(topAnimation, item);
+            System.Windows.Media.Animation.Storyboard.SetTarget(opacityAnimation, item);
             // The leaving items are details in master mode and master items in details mode.
-            dbAni1.KeyFrames[0].Value = (double)(index - 1) * ((_currentMode == AccordionMode.MasterMode) ?
+            topAnimation.KeyFrames[0].Value = (index - 1) * ((_currentMode == AccordionMode.MasterMode) ?
                                                 DetailsItemHeight : _GetOptimalHeight(MasterItemHeight, MasterItemsSource)) + defaultTop;
-            dbAni1.KeyFrames[0].KeyTime = AnimationDuration;
-            dbAni2.KeyFrames[0].KeyTime = AnimationDuration;
+            topAnimation.KeyFrames[0].KeyTime = AnimationDuration;
+            opacityAnimation.KeyFrames[0].KeyTime = AnimationDuration;
 
             // this Accordion control have two level: header and content which have master mode and details mode
             if (_currentMode == AccordionMode.MasterMode) // master item position
             {
-                container.Height = (double)index * DetailsItemHeight;
+                container.Height = index * DetailsItemHeight;
             }
             else //details item position
             {
                 double itemHeight = _GetOptimalHeight(MasterItemHeight, MasterItemsSource);
-                container.Height = (double)(index) * itemHeight;
+                container.Height = index * itemHeight;
             }
 
             //add compeleted event handler and starting the animation
@@ -655,8 +655,8 @@ namespace Indigo.Quibbler.Controls
             header.Opacity = 0;
 
             System.Windows.Media.Animation.Storyboard sb = FindResource("sbHeaderAppear") as System.Windows.Media.Animation.Storyboard;
-            System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames dbAni2 = sb.Children[1] as DoubleAnimationUsingKeyFrames;
-            dbAni2.KeyFrames[0].Value = HeaderHeight;
+            System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames heightAnimation = sb.Children[1] as DoubleAnimationUsingKeyFrames;
+            heightAnimation.KeyFrames[0].Value = HeaderHeight;
 
             sb.Completed -= sbHeaderAppear_Completed;
             sb.Completed += sbHeaderAppear_Completed;
