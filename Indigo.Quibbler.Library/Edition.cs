@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 namespace Indigo.Quibbler.Library
 {
     /// <summary>
-    /// Plain data holder for one edition; nothing in the shown code reads or writes it.
+    /// Plain data holder for one edition; nothing in the library reads or writes it.
     /// </summary>
     public class Edition
     {        
